@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-using Jotunn.Utils;
 using Jotunn.Managers;
 
 namespace Ominous
@@ -52,7 +51,8 @@ namespace Ominous
             OminousConfig.Data.Enabled = m_cfgEnabled.Value;
 
             // Apply Harmony patches for ItemDrop.GetTooltip (Biome Attunements)
-            m_harmony = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), ModGUID);
+            m_harmony = new Harmony(ModGUID);
+            m_harmony.PatchAll(Assembly.GetExecutingAssembly());
             Jotunn.Logger.LogInfo("[Ominous] Harmony patches applied.");
 
             // 2. Initialize Utility Item and Localization
@@ -105,7 +105,7 @@ namespace Ominous
         private void OnDestroy()
         {
             m_webGui?.Stop();
-            m_harmony?.UnpatchSelf();
+            m_harmony?.UnpatchAll(ModGUID);
             Library?.Reset();
         }
 
