@@ -19,10 +19,10 @@ public class ItemDrop : MonoBehaviour
         public bool m_equipped;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride = -1, bool useDefaultTooltip = false) =>
+        public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride, bool useDefaultTooltip) =>
             item.m_shared.m_name + "\n" + item.m_shared.m_description;
 
-        public enum ItemType { None, Utility = 18 }
+        public enum ItemType { None, Utility }
 
         [Serializable]
         public class SharedData
