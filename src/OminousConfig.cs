@@ -222,7 +222,7 @@ namespace Ominous
             {
                 return 3;
             }
-            if (n.Contains("lox") || n.Contains("mosquito") || n.Contains("goblin") || n.Contains("growth"))
+            if (n.Contains("lox") || n.Contains("mosquito") || n.Contains("deathsquito") || n.Contains("goblin") || n.Contains("growth"))
             {
                 return 4;
             }
