@@ -19,7 +19,6 @@ public abstract class PluginTest : IDisposable
     /// <summary>Starts from the default config with the given BepInEx settings, and loads the tracks.</summary>
     protected static void Start(string cfg = "EnableWebGui = false")
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(CfgPath));
         File.WriteAllText(CfgPath, cfg);
         File.Delete(OminousConfig.ConfigPath);
         Host.Start();
@@ -43,6 +42,8 @@ public abstract class PluginTest : IDisposable
         listener.Stop();
         return port;
     }
+
+    protected PluginTest() => Directory.CreateDirectory(Path.GetDirectoryName(CfgPath));
 
     public void Dispose()
     {
