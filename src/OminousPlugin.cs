@@ -146,7 +146,7 @@ namespace Ominous
         }
 
         /// <summary>Helper used by Web GUI to queue an action to run on the main thread.</summary>
-        public void Ask(Action action)
+        public void RunOnMainThread(Action action)
         {
             if (action == null) return;
             // Safe to call from any thread; the action runs on the next Update.

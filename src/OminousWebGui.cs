@@ -11,7 +11,7 @@ namespace Ominous
 {
     /// <summary>
     /// The config editor on http://localhost:{port}/, served from a background thread; what changes the
-    /// plug-in goes through OminousPlugin.Ask to the main thread.
+    /// plug-in goes through OminousPlugin.RunOnMainThread to the main thread.
     /// </summary>
     public class OminousWebGui
     {
@@ -97,7 +97,7 @@ function send(url, body) {
                     SaveConfig(context);
                     break;
                 case "POST /api/reload":
-                    m_plugin.Ask(m_plugin.ReloadTracks);
+                    m_plugin.RunOnMainThread(m_plugin.ReloadTracks);
                     Reply(context, 200, "Reloading tracks.");
                     break;
                 default:
@@ -131,7 +131,7 @@ function send(url, body) {
                 if (entry.Tier <= 0) entry.Tier = OminousConfig.InferTierForCreature(entry.Prefab, entry.Biome);
             }
             string json = JsonConvert.SerializeObject(data, Formatting.Indented);
-            m_plugin.Ask(() =>
+            m_plugin.RunOnMainThread(() =>
             {
                 File.WriteAllText(OminousConfig.ConfigPath, json);
                 OminousConfig.Load();
