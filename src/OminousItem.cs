@@ -141,7 +141,7 @@ namespace Ominous
             {
                 // The field is private on Humanoid, so this reads it through a cached accessor;
                 // any exception falls through to the inventory scan.
-                var item = s_utilityItem((Humanoid)player);
+                var item = s_utilityItem(player);
                 if (item != null)
                 {
                     // Match by dropPrefab name (e.g. "OminousRadar") or display name
@@ -165,8 +165,7 @@ namespace Ominous
             var inventory = player.GetInventory();
             if (inventory != null)
             {
-                var equipped = inventory.GetEquippedItems();
-                foreach (var item in equipped)
+                foreach (var item in inventory.GetEquippedItems())
                 {
                     // The fallback matches case-sensitively, unlike path A, and only considers
                     // Utility-type items.
@@ -191,8 +190,7 @@ namespace Ominous
         {
             if (player == null || player.GetInventory() == null) return null;
 
-            var allItems = player.GetInventory().GetAllItems();
-            foreach (var item in allItems)
+            foreach (var item in player.GetInventory().GetAllItems())
             {
                 if (item.m_dropPrefab != null && string.Equals(item.m_dropPrefab.name, PrefabName, StringComparison.OrdinalIgnoreCase))
                 {
@@ -294,7 +292,7 @@ namespace Ominous
         public static void Postfix(ItemDrop.ItemData item, ref string __result)
         {
             if (item == null) return;
-            bool isRadar = (item.m_dropPrefab != null && item.m_dropPrefab.name == "OminousRadar") ||
+            bool isRadar = (item.m_dropPrefab != null && item.m_dropPrefab.name == OminousItem.PrefabName) ||
                            item.m_shared.m_name == "$item_ominous_radar" ||
                            item.m_shared.m_name == "Ominous Sounder";
             if (!isRadar) return;

@@ -1,15 +1,12 @@
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Jotunn.Entities;
 using System;
 using System.Reflection;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-
-using Jotunn.Managers;
 
 namespace Ominous
 {
@@ -122,15 +119,15 @@ namespace Ominous
             // entry references and load them too.
             try
             {
-                if (System.IO.Directory.Exists(OminousConfig.TracksDir))
+                if (Directory.Exists(OminousConfig.TracksDir))
                 {
                     // Only the top level of the folder is scanned; extensions are compared
                     // case-insensitively after lowercasing.
-                    foreach (var fp in System.IO.Directory.GetFiles(OminousConfig.TracksDir))
+                    foreach (var fp in Directory.GetFiles(OminousConfig.TracksDir))
                     {
-                        string ext = System.IO.Path.GetExtension(fp).ToLowerInvariant();
+                        string ext = Path.GetExtension(fp).ToLowerInvariant();
                         if (ext == ".wav" || ext == ".mp3")
-                            allClipNames.Add(System.IO.Path.GetFileName(fp));
+                            allClipNames.Add(Path.GetFileName(fp));
                     }
                 }
             }
