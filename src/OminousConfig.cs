@@ -267,8 +267,8 @@ namespace Ominous
             {
                 foreach (var e in Data.Creatures)
                 {
-                    // Track names are trimmed and deduplicated ignoring case, so "a.wav" and "
-                    // A.WAV" count as one track.
+                    // Track names are trimmed and deduplicated ignoring case, so "a.wav" and
+                    // " A.WAV" count as one track.
                     if (!string.IsNullOrEmpty(e.Track)) set.Add(e.Track.Trim());
                 }
             }

@@ -44,7 +44,7 @@ namespace Ominous
 
             try
             {
-                // 0. Fetch the Demister prefab directly to grab its ball prefab
+                // Fetch the Demister prefab directly to grab its ball prefab
                 var demister = PrefabManager.Instance.GetPrefab("Demister");
                 if (demister != null)
                 {
@@ -61,7 +61,7 @@ namespace Ominous
                     }
                 }
 
-                // 1. Get the Wishbone prefab to clone
+                // Get the Wishbone prefab to clone
                 GameObject prefab = PrefabManager.Instance.GetPrefab("Wishbone");
                 if (prefab == null)
                 {
@@ -78,10 +78,10 @@ namespace Ominous
                     return;
                 }
 
-                // 2. Clone the prefab so we do not modify game items
+                // Clone the prefab so we do not modify game items
                 ItemPrefab = PrefabManager.Instance.CreateClonedPrefab(PrefabName, prefab);
 
-                // 3. Modify ItemData properties: rename, describe, clear status effect
+                // Modify ItemData properties: rename, describe, clear status effect
                 var itemDrop = ItemPrefab.GetComponent<ItemDrop>();
                 if (itemDrop != null)
                 {
@@ -98,7 +98,7 @@ namespace Ominous
                     itemDrop.m_itemData.m_shared.m_equipStatusEffect = null;
                 }
 
-                // 4. Configure crafting recipe (workbench)
+                // Configure crafting recipe (workbench)
                 var config = new ItemConfig
                 {
                     Name = "Ominous Sounder",
@@ -115,7 +115,7 @@ namespace Ominous
                     }
                 };
 
-                // 5. Register custom item in ItemManager
+                // Register custom item in ItemManager
                 var customItem = new CustomItem(ItemPrefab, false, config);
                 ItemManager.Instance.AddItem(customItem);
 

@@ -52,10 +52,10 @@ namespace Ominous
             m_harmony.PatchAll(Assembly.GetExecutingAssembly());
             Jotunn.Logger.LogInfo("[Ominous] Harmony patches applied.");
 
-            // 2. Initialize Utility Item and Localization
+            // Initialize Utility Item and Localization
             OminousItem.Init();
 
-            // 3. Create and initialize dynamic core managers
+            // Create and initialize dynamic core managers
             GameObject core = new GameObject("[Ominous_Core]");
             // Survives scene loads, so the audio, beacon and tracker components live for the whole
             // session.
@@ -65,10 +65,10 @@ namespace Ominous
             core.AddComponent<OminousBeacon>();
             core.AddComponent<OminousTracker>();
 
-            // 4. Load tracks
+            // Load tracks
             ReloadTracks();
 
-            // 5. Initialize Web GUI on localhost if enabled
+            // Initialize Web GUI on localhost if enabled
             if (m_cfgEnableWebGui.Value)
             {
                 // A port of zero or less falls back to 8788; the WebPort value in the JSON config
